@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using MonkeyLoader.Configuration;
-using MonkeyLoader.Meta;
 
 namespace FingergunsPhoto
 {
