@@ -1,11 +1,77 @@
 using Elements.Core;
 using FrooxEngine;
+using HarmonyLib;
 using Renderite.Shared;
 
 namespace FingergunsPhoto
 {
     internal sealed partial class FingergunsPhotoMonkey
     {
+        /// <summary>
+        ///     Each update, measures both hands and, while the finger-guns frame is up, returns it in place of
+        ///     Resonite's own gesture, with the shutter pressed while an index finger is pulled.
+        /// </summary>
+        [HarmonyPrefix]
+        [HarmonyPatch(typeof(MediaCaptureManager), nameof(MediaCaptureManager.DetectGesture))]
+        private static bool DetectGesturePrefix(MediaCaptureManager __instance, ref MediaCaptureManager.GestureData? __result)
+        {
+            if (!ConfigSection.Enabled.GetValue())
+            {
+                return true;
+            }
+
+            Slot leftSlot = __instance.LeftHandSlot;
+            Slot rightSlot = __instance.RightHandSlot;
+            HandPose left = MeasurePose(__instance.LeftHand);
+            HandPose right = MeasurePose(__instance.RightHand);
+            float indexFacing = IndexFacing(left.Hand, right.Hand, leftSlot, rightSlot);
+            float thumbFacing = ThumbFacing(left, right, leftSlot, rightSlot);
+            float separation = MathX.Distance(leftSlot.GlobalPosition, rightSlot.GlobalPosition) / __instance.UserScale;
+            bool pointsApart = FacesApart(indexFacing, ConfigSection.PointingApart.GetValue());
+            bool thumbsApart = FacesApart(thumbFacing, ConfigSection.ThumbPointingApart.GetValue());
+            double now = __instance.World.Time.WorldTime;
+
+            if (!_framing)
+            {
+                _framing = left.IsFingergun
+                    && right.IsFingergun
+                    && separation <= ConfigSection.StartSeparation.GetValue()
+                    && pointsApart
+                    && thumbsApart;
+                _lastHeld = now;
+            }
+            else if (left.IsHoldingPose && right.IsHoldingPose && separation <= ConfigSection.HoldSeparation.GetValue())
+            {
+                _lastHeld = now;
+            }
+            else if (now - _lastHeld >= ConfigSection.PoseGrace.GetValue())
+            {
+                _framing = false;
+            }
+
+            if (!_framing)
+            {
+                return AllowVanilla(ref __result);
+            }
+
+            bool shutter = IsPulled(left) || IsPulled(right);
+            __result = new MediaCaptureManager.GestureData(leftSlot.GlobalPosition, rightSlot.GlobalPosition, shutter);
+            return false;
+        }
+
+        /// <summary>
+        ///     Whether a hand that holds the pose has its index finger pulled like a trigger.
+        /// </summary>
+        private static bool IsPulled(HandPose pose) =>
+            pose.IsHoldingPose && pose.Curl >= ShutterCurl;
+
+        /// <summary>
+        ///     Whether a facing angle, in degrees past perpendicular, reaches the configured percentage of 90 degrees;
+        ///     a percentage of 0 turns the check off.
+        /// </summary>
+        private static bool FacesApart(float facing, float percentage) =>
+            percentage <= 0f || facing >= percentage / 100f * 90f;
+
         /// <summary>
         ///     How straight a finger is: 1 when straight and 0 when folded fully back, from the angle between its first
         ///     bone and its last.

@@ -23,7 +23,6 @@ namespace FingergunsPhoto.Tests
 
         protected HostTest()
         {
-            Manager.UserScale = 1f;
             Manager.RecognizedGesture = null;
             Drop();
         }
@@ -33,7 +32,7 @@ namespace FingergunsPhoto.Tests
         protected void Set<T>(DefiningConfigKey<T> key, T value)
         {
             T old = key.GetValue();
-            _restore.Add(() => key.SetValue(old));
+            _restore.Insert(0, () => key.SetValue(old));
             key.SetValue(value);
         }
 
@@ -52,10 +51,11 @@ namespace FingergunsPhoto.Tests
         }
 
         /// <summary>
-        ///     Opens both hands and waits long enough for any frame to close.
+        ///     Opens both hands at scale 1 and waits long enough for any frame to close.
         /// </summary>
         protected static void Drop()
         {
+            Manager.UserScale = 1f;
             Frame(curl: 0f);
             Step(1.0);
         }
