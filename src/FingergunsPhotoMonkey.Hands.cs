@@ -49,6 +49,14 @@ namespace FingergunsPhoto
                 _framing = false;
             }
 
+            if (ConfigSection.DrawDebugVectors.GetValue())
+            {
+                DrawFingerChecks(__instance.World.Debug, left, leftSlot);
+                DrawFingerChecks(__instance.World.Debug, right, rightSlot);
+                DrawFacingChecks(__instance, left, right, leftSlot, rightSlot, pointsApart, thumbsApart);
+            }
+
+            LogState(__instance, left, right, indexFacing, thumbFacing, left.Curl, right.Curl, separation, _framing);
             if (!_framing)
             {
                 return AllowVanilla(ref __result);
@@ -78,6 +86,24 @@ namespace FingergunsPhoto
         /// </summary>
         private static float Straightness(Finger finger) =>
             1f - (MathX.Angle(FingerDirection(finger), SegmentDirection(finger.Distal, finger.Tip)) / 180f);
+
+        /// <summary>
+        ///     Draws a tracked hand's index, middle, ring and pinky checks along the fingers.
+        /// </summary>
+        private static void DrawFingerChecks(IDebugVisualizer debug, HandPose pose, Slot handSlot)
+        {
+            if (!pose.HasFingerTracking)
+            {
+                return;
+            }
+
+            const float length = 0.05f;
+            Hand hand = pose.Hand;
+            DrawFingerCheck(debug, handSlot, hand.Index, length, pose.IndexExtended, HandPose.IndexTightness != null);
+            DrawFingerCheck(debug, handSlot, hand.Middle, length, pose.MiddleCurled, HandPose.MiddleTightness != null);
+            DrawFingerCheck(debug, handSlot, hand.Ring, length, pose.RingCurled, HandPose.RingTightness != null);
+            DrawFingerCheck(debug, handSlot, hand.Pinky, length, pose.PinkyCurled, HandPose.PinkyTightness != null);
+        }
 
         private static float3 SegmentDirection(FingerSegment from, FingerSegment to) =>
             to.Position - from.Position;
