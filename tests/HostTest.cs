@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elements.Core;
-using FingergunsPhoto;
 using FrooxEngine;
 using MonkeyLoader.Configuration;
 using MonkeyLoader.Resonite;
@@ -71,7 +70,7 @@ namespace FingergunsPhoto.Tests
         ///     Holds a hand up before the face, its index finger pointing out to its side (-1 left, 1 right), its thumb up
         ///     on the left and down on the right.
         /// </summary>
-        protected static void Place(Slot slot, float side, float separation)
+        private static void Place(Slot slot, float side, float separation)
         {
             slot.GlobalPosition = new float3(side * separation / 2f, 1.5f, 0.4f);
             slot.Forward = new float3(side, 0f, 0f);
