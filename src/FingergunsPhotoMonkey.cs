@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
 using Elements.Core;
@@ -31,22 +30,7 @@ namespace FingergunsPhoto
             float Pinky,
             float Thumb,
             float Curl)
-            : IEquatable<HandPose>
         {
-            public Hand Hand { get; init; } = Hand;
-
-            public float Index { get; init; } = Index;
-
-            public float Middle { get; init; } = Middle;
-
-            public float Ring { get; init; } = Ring;
-
-            public float Pinky { get; init; } = Pinky;
-
-            public float Thumb { get; init; } = Thumb;
-
-            public float Curl { get; init; } = Curl;
-
             public bool HasFingerTracking =>
                 Hand != null
                 && Hand.IsTracking
