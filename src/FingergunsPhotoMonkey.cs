@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using Elements.Core;
-using FingergunsPhoto;
 using FrooxEngine;
 using HarmonyLib;
 using MonkeyLoader.Configuration;
@@ -158,15 +157,14 @@ namespace FingergunsPhoto
                 return new HandPose(hand, 0f, 0f, 0f, 0f, 0f, 0f);
             }
 
-            Hand h = hand;
             return new HandPose(
                 hand,
-                Index: Straightness(h.Index),
-                Middle: Straightness(h.Middle),
-                Ring: Straightness(h.Ring),
-                Pinky: Straightness(h.Pinky),
-                Thumb: ThumbReach(h),
-                Curl: IndexCurl(h));
+                Index: Straightness(hand.Index),
+                Middle: Straightness(hand.Middle),
+                Ring: Straightness(hand.Ring),
+                Pinky: Straightness(hand.Pinky),
+                Thumb: ThumbReach(hand),
+                Curl: IndexCurl(hand));
         }
 
         private static void LogState(
@@ -398,8 +396,7 @@ namespace FingergunsPhoto
         /// </summary>
         private static float OpposingAngle(in float3 a, in float3 b)
         {
-            float offset = 0f;
-            return MathX.Max(offset, MathX.Angle(a.Normalized, b.Normalized) - 90f);
+            return MathX.Max(0f, MathX.Angle(a.Normalized, b.Normalized) - 90f);
         }
 
         private static bool IsUsableDirection(in float3 direction) =>
