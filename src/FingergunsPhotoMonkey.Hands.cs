@@ -127,7 +127,7 @@ namespace FingergunsPhoto
             handSlot.LocalPointToGlobal(finger[segment].Position);
 
         private static float3 ThumbWorldDirection(Hand hand, Slot handSlot) =>
-            WorldDirection(handSlot, hand, ExpectedThumbDirection(hand));
+            WorldDirection(handSlot, hand, ThumbSideDirection(hand));
 
         private static bool TryGetIndexDirection(Hand hand, Slot handSlot, out float3 direction)
         {

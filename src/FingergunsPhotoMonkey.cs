@@ -40,7 +40,7 @@ namespace FingergunsPhoto
             ///     null means the check is disabled.
             /// </summary>
             internal static float? IndexTightness =>
-                IsSet(
+                FractionIfEnabled(
                     ConfigSection.IndexStraightness.GetValue());
 
             /// <summary>
@@ -48,15 +48,15 @@ namespace FingergunsPhoto
             ///     null means the check is disabled.
             /// </summary>
             internal static float? MiddleTightness =>
-                IsSet(
+                FractionIfEnabled(
                     ConfigSection.MiddleCurl.GetValue());
 
             internal static float? RingTightness =>
-                IsSet(
+                FractionIfEnabled(
                     ConfigSection.RingCurl.GetValue());
 
             internal static float? PinkyTightness =>
-                IsSet(
+                FractionIfEnabled(
                     ConfigSection.PinkyCurl.GetValue());
 
             /// <summary>
@@ -64,10 +64,10 @@ namespace FingergunsPhoto
             ///     null means the check is disabled.
             /// </summary>
             internal static float? ThumbTightness =>
-                IsSet(
+                FractionIfEnabled(
                     ConfigSection.ThumbRaise.GetValue());
 
-            private static float? IsSet(float tightness) =>
+            private static float? FractionIfEnabled(float tightness) =>
                 tightness <= 0f ? null : tightness / 100f;
 
             public bool IndexExtended =>
@@ -227,7 +227,7 @@ namespace FingergunsPhoto
             HandPose right,
             Slot leftSlot,
             Slot rightSlot,
-            bool pointsTogether,
+            bool pointsApart,
             bool thumbsApart)
         {
             DebugManager debug = manager.World.Debug;
@@ -236,8 +236,8 @@ namespace FingergunsPhoto
             bool thumbsApartEnabled = ConfigSection.ThumbPointingApart.GetValue() > 0f;
             
             const float length = 0.1f;
-            DrawHandDirection(debug, left, leftSlot, pointsTogether, pointingApartEnabled, length);
-            DrawHandDirection(debug, right, rightSlot, pointsTogether, pointingApartEnabled, length);
+            DrawHandDirection(debug, left, leftSlot, pointsApart, pointingApartEnabled, length);
+            DrawHandDirection(debug, right, rightSlot, pointsApart, pointingApartEnabled, length);
 
             const float thumbLength = length * 0.7f;
             DrawThumbDirection(debug, left, leftSlot, thumbsApart, thumbsApartEnabled, thumbLength);
@@ -377,7 +377,7 @@ namespace FingergunsPhoto
         ///     The direction of the thumb's shaft with the index finger's pointing direction removed, leaving only how far
         ///     the thumb points off to its side. Zero when nothing usable is left.
         /// </summary>
-        private static float3 ExpectedThumbDirection(Hand hand)
+        private static float3 ThumbSideDirection(Hand hand)
         {
             float3 indexDirection = SegmentDirection(hand.Index.Proximal, hand.Index.Intermediate).Normalized;
             float3 thumbShaft = SegmentDirection(hand.Thumb.Proximal, hand.Thumb.Distal);
